@@ -60,12 +60,10 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Tests
         public void CarregarProcessamentoListsOnlyTransactionsOlderThanTimeout()
         {
             using var client = StuckClient.Start("kttimeout");
-            var banco = new DatabaseAccess(connectionString);
-
-            ProcessosAtivos item = banco.CarregarProcessamento(0).Single(p => p.nmproc.EndsWith("/kttimeout"));
+            ProcessosAtivos item = client.Listed;
 
             Assert.NotEqual(0, item.idatta);
-            Assert.DoesNotContain(banco.CarregarProcessamento(1), p => p.idatta == item.idatta);
+            Assert.DoesNotContain(new DatabaseAccess(connectionString).CarregarProcessamento(1), p => p.idatta == item.idatta);
         }
 
         [Fact]
@@ -74,9 +72,8 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Tests
             using var cancelled = StuckClient.Start("ktcancelled");
             using var kept = StuckClient.Start("ktkept");
             var banco = new DatabaseAccess(connectionString);
-            List<ProcessosAtivos> antes = banco.CarregarProcessamento(0);
-            ProcessosAtivos alvo = antes.Single(p => p.nmproc.EndsWith("/ktcancelled"));
-            ProcessosAtivos outro = antes.Single(p => p.nmproc.EndsWith("/ktkept"));
+            ProcessosAtivos alvo = cancelled.Listed;
+            ProcessosAtivos outro = kept.Listed;
 
             banco.CancelarTransacao(alvo);
 
@@ -116,11 +113,13 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Tests
 
         /// <summary>
         /// A copy of isql-fb under the given name, running one statement that lasts for minutes,
-        /// with its standard input left open; it is listed once the statement has started.
+        /// with its standard input left open. Start returns once CarregarProcessamento(0) lists it,
+        /// and keeps that one row in Listed.
         /// </summary>
         private sealed class StuckClient : IDisposable
         {
             public Process Process { get; private set; }
+            public ProcessosAtivos Listed { get; private set; }
             private string folder;
 
             public static StuckClient Start(string name)
@@ -138,7 +137,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Tests
                 var banco = new DatabaseAccess(connectionString);
                 try
                 {
-                    Assert.True(Eventually(() => banco.CarregarProcessamento(0).Any(p => p.nmproc?.EndsWith("/" + name) == true)), name + " not listed");
+                    Assert.True(Eventually(() => (client.Listed = banco.CarregarProcessamento(0).SingleOrDefault(p => p.nmproc?.EndsWith("/" + name) == true)) != null), name + " not listed");
                 }
                 catch
                 {
