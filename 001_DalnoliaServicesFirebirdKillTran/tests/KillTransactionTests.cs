@@ -39,14 +39,14 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Tests
             {
                 ConnectionStringFirebird = connectionString,
                 TimeOutTransaction = 0,
-                Apps = "notepad.exe, ktlisted ",
+                Apps = "notepad.exe,, ktlisted ,",
             }));
 
             await service.StartAsync(CancellationToken.None);
             try
             {
                 Assert.True(listed.Process.WaitForExit(20000), "listed client still runs");
-                Assert.False(other.Process.HasExited);
+                Assert.False(other.Process.WaitForExit(2000), "unlisted client was killed");
                 string log = $"log-{DateTime.Now:yyyyMMdd}.txt";
                 Assert.True(Eventually(() => ReadShared(log).Split('\n').Any(l => l.Contains("Processado transacao") && l.Contains("(ktlisted)"))));
             }

@@ -32,7 +32,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.App
             this.loopPrincipal = true;
             this.banco = new DatabaseAccess(configuracao.ConnectionStringFirebird);
             // Apps must be set: a null value throws here and the service never starts polling.
-            this.listaApps = configuracao.Apps.Split(",").ToList();
+            this.listaApps = configuracao.Apps.Split(",", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
 
             Thread thread = new Thread(this.execuarAplicacao);
             thread.Start();
@@ -49,8 +49,8 @@ namespace Dalnolia.Services.Firebird.KillTransaction.App
                     LoggerApplication.WriteToLog($"Processado transacao({item.idtran}, {item.idatta}), inicio({item.dttran}), definida para o processo({Path.GetFileName(item.nmproc)})", true);
                     foreach (var prApp in listaApps)
                     {
-                        // Substring match, so a short entry such as an empty fragment matches
-                        // every process path.
+                        // Substring match, so a short entry matches every process path that
+                        // contains it; empty entries were dropped in Start.
                         if (item.nmproc != null && item.nmproc.ToLower().Contains(prApp.Trim().ToLower()))
                         {
                             LoggerApplication.WriteToLog("    -> Aplicatiuvo será fechado(" + Path.GetFileName(item.nmproc) + ")!" , true);
