@@ -109,6 +109,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.App
                     catch { }
                     
                 }
+                prs.Dispose();
             }
 
         }
