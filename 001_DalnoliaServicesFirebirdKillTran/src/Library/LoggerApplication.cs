@@ -23,11 +23,13 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
         public static void WriteToLog(string log, bool toConsole = false)
         {
             //inicia Log
+            lock (travaListaLog)
             if (!emExecucao)
             {
 
-                // The flag is only set inside the new thread, so calls made before it runs can
-                // start extra writer threads.
+                // The flag is set here under the lock, so only the first call starts a writer
+                // thread.
+                emExecucao = true;
                 Thread thread = new Thread(processaLog);
                 thread.Start();
 
@@ -60,8 +62,6 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
 
         private static void processaLog()
         {
-
-            emExecucao = true;
 
             while (emExecucao)
             {
