@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
-settings=001_DalnoliaServicesFirebirdKillTran/src/appSettings.json
+settings=Dalnolia.Services.Firebird.KillTransaction/appSettings.json
 conn=$(sed -n 's/.*"ConnectionStringFirebird": *"\([^"]*\)".*/\1/p' "$settings")
 database=$(tr ';' '\n' <<<"$conn" | sed -n 's/^Database=//Ip')
 password=$(tr ';' '\n' <<<"$conn" | sed -n 's/^Password=//Ip')
