@@ -49,7 +49,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction
                 services.AddOptions().Configure<AppSettings>(hostContext.Configuration.GetSection("AppSettings"));
 
             })
-            .ConfigureLogging(loggin =>
+            .ConfigureLogging(logging =>
             {
             })
             .RunConsoleAsync();

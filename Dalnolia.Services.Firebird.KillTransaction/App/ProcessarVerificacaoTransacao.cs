@@ -17,7 +17,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.App
     /// </summary>
     public class ProcessarVerificacaoTransacao : IHostedService
     {
-        #region atrobutos
+        #region atributos
         private AppSettings configuracoes;
 
         private ThreadProcessarVerificacaoTransacao threadSistema = new ThreadProcessarVerificacaoTransacao(); 
@@ -33,7 +33,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.App
         #region metodos
         public Task StartAsync(CancellationToken cancellationToken)
         {
-            // recuerar as propriedades mapeada do appSettings.json na classe AppSettings pelo construtor
+            // recuperar as propriedades mapeada do appSettings.json na classe AppSettings pelo construtor
             // essas informações pode ser utilizada nos outros metodos passando this.configuracoes
             LoggerApplication.WriteToLog($"Inicio Aplicação");
 

@@ -34,11 +34,11 @@ namespace Dalnolia.Services.Firebird.KillTransaction.App
             // Apps must be set: a null value throws here and the service never starts polling.
             this.listaApps = configuracao.Apps.Split(",", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
 
-            Thread thread = new Thread(this.execuarAplicacao);
+            Thread thread = new Thread(this.executarAplicacao);
             thread.Start();
         }
 
-        private void execuarAplicacao(object obj)
+        private void executarAplicacao(object obj)
         {
             while (this.loopPrincipal)
             {                              

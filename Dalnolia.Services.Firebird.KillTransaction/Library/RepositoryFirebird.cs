@@ -11,13 +11,13 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
     public class RepositoryFirebird : RepositoryData
     {
         #region atributos
-        private readonly string _connectinString;
+        private readonly string _connectionString;
         #endregion
 
         #region construtor
         public RepositoryFirebird(string connectionString)
         {
-            _connectinString = connectionString;
+            _connectionString = connectionString;
         }
         #endregion
 
@@ -26,7 +26,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
         /// A property getter that builds a new connection on every read, so callers must dispose
         /// what they get.
         /// </summary>
-        public override IDbConnection newConnection => new FbConnection(_connectinString);
+        public override IDbConnection newConnection => new FbConnection(_connectionString);
         #endregion
 
     }
