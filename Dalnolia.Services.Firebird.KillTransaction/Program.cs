@@ -4,12 +4,9 @@ using Dalnolia.Services.Firebird.KillTransaction.Library;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Logging;
 
-using System;
 using System.IO;
 using System.Threading.Tasks;
-using System.Timers;
 
 namespace Dalnolia.Services.Firebird.KillTransaction
 {

@@ -1,5 +1,3 @@
-using System;
-
 namespace Dalnolia.Services.Firebird.KillTransaction.App
 {
     using Dalnolia.Services.Firebird.KillTransaction.Library;
@@ -35,7 +33,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.App
         {
             // recuperar as propriedades mapeada do appSettings.json na classe AppSettings pelo construtor
             // essas informações pode ser utilizada nos outros metodos passando this.configuracoes
-            LoggerApplication.WriteToLog($"Inicio Aplicação");
+            LoggerApplication.WriteToLog("Inicio Aplicação");
 
             // Start returns immediately; polling runs on its own thread so host startup is not
             // blocked.
@@ -48,7 +46,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.App
 
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            LoggerApplication.WriteToLog($"Fim Aplicação");
+            LoggerApplication.WriteToLog("Fim Aplicação");
             // Gives the log thread a second to flush the final message before Stop discards the
             // rest of the queue.
             Thread.Sleep(1000);

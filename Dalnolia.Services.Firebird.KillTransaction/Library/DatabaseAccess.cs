@@ -26,18 +26,13 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
         /// </summary>
         public List<ProcessosAtivos> CarregarProcessamento(int tempo)
         {
-            List<ProcessosAtivos> resultado = new List<ProcessosAtivos>();
-
             var lista = repoFirebird.CarregarTodos<ProcessosAtivos>(@"SELECT mt.mon$transaction_id idtran, mt.mon$timestamp dttran, ma.mon$remote_process nmproc, mt.mon$attachment_id idatta
                                                                       FROM MON$ATTACHMENTS ma
                                                                       JOIN MON$TRANSACTIONS mt ON ma.MON$ATTACHMENT_ID = mt.MON$ATTACHMENT_ID
                                                                       WHERE mt.mon$state = 1
                                                                       AND mt.mon$timestamp <= dateadd(-" + tempo.ToString() + " MINUTE to current_timestamp)");
 
-            if (lista != null)
-                resultado = lista;
-
-            return resultado;
+            return lista ?? new List<ProcessosAtivos>();
         }
 
         public void CancelarTransacao(ProcessosAtivos item)

@@ -35,7 +35,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
 
                 lock (travaListaLog)
                 {
-                    filaLog.Add($"{DateTime.Now.ToString() } ===> Inicio do log");
+                    filaLog.Add($"{DateTime.Now} ===> Inicio do log");
                 }
             }
 
@@ -45,7 +45,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
                 {
                     Console.WriteLine(log);
                 }
-                filaLog.Add($"{DateTime.Now.ToString()} {log}");
+                filaLog.Add($"{DateTime.Now} {log}");
                 // Released inside the lock so the writer wakes only after the entry is in the
                 // queue.
                 semaforoLog.Release();
@@ -70,14 +70,14 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
                 {
                     // The file name is rebuilt per entry, so entries after midnight go to the next
                     // day's file.
-                    string arquivoLog = $"log-{DateTime.Now.ToString("yyyyMMdd")}.txt";
+                    string arquivoLog = $"log-{DateTime.Now:yyyyMMdd}.txt";
 
 
                     if (!File.Exists(arquivoLog))
                     {
                         using (StreamWriter wr = File.CreateText(arquivoLog))
                         {
-                            wr.WriteLine($"{DateTime.Now.ToString()} ==== Criar arquivo de log ====");
+                            wr.WriteLine($"{DateTime.Now} ==== Criar arquivo de log ====");
                         }
                     }
 
@@ -85,7 +85,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
                     {
                         // The head is read without the lock; this is safe only because producers
                         // append and only this thread removes.
-                        writer.WriteLine($"{DateTime.Now.ToString()} - {filaLog[0]}");
+                        writer.WriteLine($"{DateTime.Now} - {filaLog[0]}");
                     }
 
                     lock (travaListaLog)

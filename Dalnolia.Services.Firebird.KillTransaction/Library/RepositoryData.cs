@@ -30,7 +30,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
-                    LoggerApplication.WriteToLog($"{ex.ToString()}");
+                    LoggerApplication.WriteToLog(ex.ToString());
                     // Null signals failure; an empty list means the query ran with no rows.
                     return null;
                 }
@@ -49,8 +49,8 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(sql + " " + (param?.ToString()) + " " + ex);
-                    LoggerApplication.WriteToLog($"{sql} {param?.ToString()} {ex}");
+                    Console.WriteLine(sql + " " + param + " " + ex);
+                    LoggerApplication.WriteToLog($"{sql} {param} {ex}");
                 }
             }
         } 

@@ -1,4 +1,3 @@
-using Dapper;
 using FirebirdSql.Data.FirebirdClient;
 using System.Data;
 
