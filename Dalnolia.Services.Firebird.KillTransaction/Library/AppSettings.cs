@@ -9,7 +9,7 @@ namespace Dalnolia.Services.Firebird.KillTransaction.Library
         public int TimeOutTransaction { get; set; }
         /// <summary>
         /// Comma-separated fragments matched case-insensitively against the client process path;
-        /// blanks around each entry are trimmed at match time.
+        /// blanks around each entry are trimmed and empty entries dropped when polling starts.
         /// </summary>
         public string Apps { get; set; }
     }
